@@ -237,7 +237,7 @@ namespace MigrationLib
             return m_wwiseDocumentsCache[in_filePath];
         }
 
-        internal IEnumerable<WwiseDocument> Documents { get { return m_wwiseDocumentsCache.Values; } }
+        internal List<WwiseDocument> Documents { get { return new List<WwiseDocument>(m_wwiseDocumentsCache.Values); } }
 
         protected string InitiatingFile { get { return m_initiatingFile; } }
         

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.XPath;
-using MigrationLib.Exceptions;
 using MigrationLib.Logging;
 using System.IO;
 

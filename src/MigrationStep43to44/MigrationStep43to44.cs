@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
-using MigrationLib.Exceptions;
 using MigrationLib.Logging;
 
 namespace MigrationLib.MigrationStep43to44

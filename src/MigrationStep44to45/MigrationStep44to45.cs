@@ -1,5 +1,4 @@
 using System.Xml.XPath;
-using MigrationLib.Exceptions;
 using MigrationLib.Logging;
 
 namespace MigrationLib.MigrationStep44to45

@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
-using MigrationLib.Exceptions;
 using MigrationLib.Logging;
 
 namespace MigrationLib.MigrationStep48to49

@@ -1,6 +1,5 @@
 using System.Xml;
 using System.Xml.XPath;
-using MigrationLib.Exceptions;
 using MigrationLib.Logging;
 
 namespace MigrationLib.MigrationStep49to50

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.IO;
-using MigrationLib.Exceptions;
 using MigrationLib.Logging;
 
 namespace MigrationLib.MigrationStep50to51
