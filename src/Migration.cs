@@ -220,7 +220,7 @@ namespace MigrationLib
             }
         }
 
-        public bool ValidateAtEachStep { get { return m_bValidateAtEachStep; } set { } }
+        public bool ValidateAtEachStep { get { return m_bValidateAtEachStep; } set { m_bValidateAtEachStep = value; foreach (MigrationStep step in m_migrationSteps.Skip(1)) step.ValidateEachDocument = value; } }
 
         /// <summary>
         /// Gets a Wwise document corresponding to a given file full path.

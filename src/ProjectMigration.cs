@@ -136,12 +136,12 @@ namespace MigrationLib
             if (in_wwiseDoc.FileFullPath != ProjectFileFullPath)
             {
                 string wwiseProjDirectory = Path.GetDirectoryName(ProjectFileFullPath);
-                 // remove the wwise project directory path from file path, +1 for the '\' character
+                 // remove the wwise project directory path from file path, +1 for the separator character
                 string workUnitRelativeFilePath = in_wwiseDoc.FileFullPath.Substring(wwiseProjDirectory.Length + 1); 
-                // Only '\\' is treated as a separator. The path must start with the project
+                // The platform's directory separator is used. The path must start with the project
                 // directory. Example: project C:\P\P.wproj with C:\P\States\Default Work Unit.wwu
                 // gives "States", and C:\P\x.wwu gives "x.wwu".
-                int nIndexToFirstBackslash = workUnitRelativeFilePath.IndexOf('\\');
+                int nIndexToFirstBackslash = workUnitRelativeFilePath.IndexOf(Path.DirectorySeparatorChar);
 
                 // if the file is at the WwiseProj root directory
                 if (nIndexToFirstBackslash == -1)
