@@ -110,13 +110,12 @@ namespace MigrationLib.MigrationStep37to38
                 // Migrate ConversionSetting from UserSetting
                 it = doc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//UserProjectSettings"]);
 
-                // Deletes the ConversionSettings element from each UserProjectSettings. If that
-                // child is missing, MoveToChild fails and the UserProjectSettings element itself
-                // is deleted.
+                // Deletes the ConversionSettings element from each UserProjectSettings that has
+                // one.
                 foreach (XPathNavigator userSettings in it)
                 {
-                    userSettings.MoveToChild("ConversionSettings", "");
-                    userSettings.DeleteSelf();
+                    if (userSettings.MoveToChild("ConversionSettings", ""))
+                        userSettings.DeleteSelf();
                 }
             }
             return base.Migrate();
