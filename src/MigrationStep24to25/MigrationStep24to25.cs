@@ -24,6 +24,8 @@ namespace MigrationLib.MigrationStep24to25
         internal override bool Migrate()
         {
             ProjectMigration projectMigration = this.Migration as ProjectMigration;
+            if (projectMigration == null)
+                return base.Migrate();
             WwiseDocument projectDocument = projectMigration.GetDocument(projectMigration.ProjectFileFullPath);
 
             // Matches only the project path from the document root, so work units are not

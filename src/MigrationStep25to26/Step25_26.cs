@@ -70,9 +70,12 @@ namespace MigrationLib.MigrationStep25to26
                                     XPathNavigator newMotionSourceCurveListNode = motionGeneratorinfoNode.SelectSingleNode(XPathExpressionsCache.Get["CurveList"]);
                                     // The attribute is added to the old CurveList before it is
                                     // copied, so the copy written inside PluginData carries
-                                    // Version="1". CurveList must exist, or this line throws.
-                                    newMotionSourceCurveListNode.CreateAttribute("", "Version", "", "1");
-                                    newMotionSourceWriter.WriteNode(newMotionSourceCurveListNode, false);
+                                    // Version="1". Without a CurveList, PluginData stays empty.
+                                    if (newMotionSourceCurveListNode != null)
+                                    {
+                                        newMotionSourceCurveListNode.CreateAttribute("", "Version", "", "1");
+                                        newMotionSourceWriter.WriteNode(newMotionSourceCurveListNode, false);
+                                    }
                                     newMotionSourceWriter.WriteEndElement();  //"PluginData"
                                     newMotionSourceWriter.WriteEndElement();  //MotionSource
 

@@ -27,6 +27,8 @@ namespace MigrationLib.MigrationStep28to29
 		internal override bool Migrate()
 		{
 			ProjectMigration projectMigration = ( this.Migration as ProjectMigration );
+			if ( projectMigration == null )
+				return base.Migrate();
 			WwiseDocument projectDoc = projectMigration.GetDocument( projectMigration.ProjectFileFullPath );
 
 			// Remove legacy output buses.

@@ -34,6 +34,8 @@ namespace MigrationLib.MigrationStep29to30
 		internal override bool Migrate()
 		{
 			ProjectMigration projectMigration = ( this.Migration as ProjectMigration );
+			if ( projectMigration == null )
+				return base.Migrate();
 			WwiseDocument projectDoc = projectMigration.GetDocument( projectMigration.ProjectFileFullPath );
 
 			// Only a project still at the source version is edited, so the properties are never

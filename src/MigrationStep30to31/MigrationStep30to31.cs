@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.XPath;
 
 namespace MigrationLib.MigrationStep30to31
@@ -22,6 +23,8 @@ namespace MigrationLib.MigrationStep30to31
 		internal override bool Migrate()
 		{
 			ProjectMigration projectMigration = ( this.Migration as ProjectMigration );
+			if ( projectMigration == null )
+				return base.Migrate();
 
 			foreach ( WwiseDocument doc in this.Migration.Documents )
 			{
@@ -44,11 +47,11 @@ namespace MigrationLib.MigrationStep30to31
 
 					XPathNavigator minElement = gameParam.SelectSingleNode( "PropertyList/Property[@Name=\"Min\"]/ValueList/Value" );
 					if ( null != minElement )
-						min = Double.Parse( minElement.Value );
+						min = Double.Parse( minElement.Value, CultureInfo.InvariantCulture );
 
 					XPathNavigator maxElement = gameParam.SelectSingleNode( "PropertyList/Property[@Name=\"Max\"]/ValueList/Value" );
 					if ( null != maxElement )
-						max = Double.Parse( maxElement.Value );
+						max = Double.Parse( maxElement.Value, CultureInfo.InvariantCulture );
 
 					// Add property list if it does not exist.
 					if ( null == gameParam.SelectSingleNode( "PropertyList" ) )
@@ -61,7 +64,7 @@ namespace MigrationLib.MigrationStep30to31
 					// AddProperty expects the navigator to be on the PropertyList, so the loop
 					// navigator is moved onto it here.
 					gameParam.MoveToChild( "PropertyList", "" );
-					WwiseDocumentHelpers.AddProperty( gameParam, "InitialValue", "Real64", initValue.ToString(), "NotApplicable" );
+					WwiseDocumentHelpers.AddProperty( gameParam, "InitialValue", "Real64", initValue.ToString( CultureInfo.InvariantCulture ), "NotApplicable" );
 				}
 			}
 

@@ -22,6 +22,8 @@ namespace MigrationLib.MigrationStep31to32
 		internal override bool Migrate()
 		{
 			ProjectMigration projectMigration = ( this.Migration as ProjectMigration );
+			if ( projectMigration == null )
+				return base.Migrate();
 
 			foreach ( WwiseDocument doc in this.Migration.Documents )
 			{

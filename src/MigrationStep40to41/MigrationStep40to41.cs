@@ -22,6 +22,8 @@ namespace MigrationLib.MigrationStep40to41
 		internal override bool Migrate()
         {
             ProjectMigration projectMigration = (this.Migration as ProjectMigration);
+            if (projectMigration == null)
+                return base.Migrate();
 
             WwiseDocument projectDoc = projectMigration.GetDocument( projectMigration.ProjectFileFullPath );
 

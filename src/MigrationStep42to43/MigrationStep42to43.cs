@@ -25,8 +25,10 @@ namespace MigrationLib.MigrationStep42to43
             // Migrate the project
 			ProjectMigration projectMigration = this.Migration as ProjectMigration;
  
-            // ProjectMigration is assumed here. Any other Migration type makes projectMigration
-            // null.
+            // Any other Migration type makes projectMigration null, and the step then only raises
+            // the version.
+            if (projectMigration == null)
+                return base.Migrate();
             WwiseDocument projectDocument = projectMigration.GetDocument(projectMigration.ProjectFileFullPath);
             if (projectDocument.SchemaVersionAsNumber == SourceSchemaVersion)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
@@ -76,9 +77,9 @@ namespace MigrationLib.MigrationStep43to44
                     {
                         try
                         {
-                            // Text that cannot be parsed falls back to 0. double.Parse uses the
-                            // current culture, so decimal separators depend on the machine.
-                            linkValue = double.Parse(linkProperty.Value);
+                            // Text that cannot be parsed falls back to 0. The document's numbers
+                            // use '.' as decimal separator whatever the machine's culture.
+                            linkValue = double.Parse(linkProperty.Value, CultureInfo.InvariantCulture);
                         }
                         catch (Exception)
                         {
@@ -94,7 +95,7 @@ namespace MigrationLib.MigrationStep43to44
                     {
                         try
                         {
-                            value = double.Parse(realProperty.Value);
+                            value = double.Parse(realProperty.Value, CultureInfo.InvariantCulture);
                         }
                         catch (Exception)
                         {

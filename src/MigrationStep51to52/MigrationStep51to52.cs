@@ -26,6 +26,8 @@ namespace MigrationLib.MigrationStep51to52
         internal override bool Migrate()
         {
             ProjectMigration projectMigration = Migration as ProjectMigration;
+            if (projectMigration == null)
+                return base.Migrate();
             // Only the Default Work Unit directly under the Master-Mixer Hierarchy folder counts;
             // SingleOrDefault throws if more than one document matches, and without it the step
             // does nothing.

@@ -34,7 +34,7 @@ namespace MigrationLib.MigrationStep52to53
 						node.SetValue( "VitaSW" );
 					}
 
-					targetTags = doc.XmlDocument.CreateNavigator().Select( XPathExpressionsCache.Get["//Property[@Name='SoundBankPaths']/ValueList/Value[@Platform='Vita']"]);
+					targetTags = doc.XmlDocument.CreateNavigator().Select( XPathExpressionsCache.Get["//Property[@Name='SoundBankPaths']/ValueList/Value[@Platform='VitaSW']"]);
 					foreach( XPathNavigator node in targetTags )
 					{
 						// Only the exact default output path is rewritten; paths a user customised
@@ -45,7 +45,7 @@ namespace MigrationLib.MigrationStep52to53
 						}
 					}
 
-					targetTags = doc.XmlDocument.CreateNavigator().Select( XPathExpressionsCache.Get["//Property[@Name='ExternalSourcesOutputPath']/ValueList/Value[@Platform='Vita']"] );
+					targetTags = doc.XmlDocument.CreateNavigator().Select( XPathExpressionsCache.Get["//Property[@Name='ExternalSourcesOutputPath']/ValueList/Value[@Platform='VitaSW']"] );
 					foreach( XPathNavigator node in targetTags )
 					{
 						if ( node.Value == "GeneratedSoundBanks\\NGP\\" )

@@ -26,6 +26,8 @@ namespace MigrationLib.MigrationStep53to54
 		internal override bool Migrate()
 		{
             ProjectMigration projectMigration = Migration as ProjectMigration;
+            if (projectMigration == null)
+                return base.Migrate();
             WwiseDocument defaultWorkUnit = Migration.Documents.Where(d => Path.GetFileName(Path.GetDirectoryName(d.FileFullPath)) == "Master-Mixer Hierarchy" && Path.GetFileNameWithoutExtension(d.FileFullPath) == "Default Work Unit").SingleOrDefault();
 
             if( defaultWorkUnit != null)
@@ -154,7 +156,7 @@ namespace MigrationLib.MigrationStep53to54
                             newXml = newXml.Replace("ResetVolume", "ResetBusVolume");
                             // The inserted sibling is not in the iterator's result set, because
                             // the selection was evaluated before it was inserted.
-                            objNav.InsertAfter(newXml);
+                            InsertCopyAfter(objNav, newXml);
                         }
                     }
                     else if (name.Equals("Reset Volume All Except"))
@@ -163,11 +165,30 @@ namespace MigrationLib.MigrationStep53to54
                         {
                             string newXml = objNav.OuterXml.Replace("Reset Volume All Except", "Reset Bus Volume All Except");
                             newXml = newXml.Replace("ResetVolume", "ResetBusVolume");
-                            objNav.InsertAfter(newXml);
+                            InsertCopyAfter(objNav, newXml);
                         }
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Inserts the copy of an action after it, under a new ID and short ID of its own.
+        /// </summary>
+        void InsertCopyAfter(XPathNavigator in_action, string in_copyXml)
+        {
+            XPathNavigator copyNav = in_action.Clone();
+            in_action.InsertAfter(in_copyXml);
+            copyNav.MoveToNext(XPathNodeType.Element);
+
+            Guid newId = Guid.NewGuid();
+            if (copyNav.MoveToAttribute(WwiseDocumentLiterals.ATTRIBUTE_ID, ""))
+            {
+                copyNav.SetValue(newId.ToString("B").ToUpper());
+                copyNav.MoveToParent();
+            }
+            if (copyNav.MoveToAttribute("ShortID", ""))
+                copyNav.SetValue(ShortIDGenerator.Compute(newId).ToString());
         }
 
         void RenameAllBusVolumes(WwiseDocument busDoc)

@@ -39,6 +39,11 @@ namespace MigrationLib.MigrationStep55to56
         /// </summary>
         internal override bool Migrate()
         {
+            // The Arguments work units are told by their project folder, so any other Migration
+            // type only raises the version.
+            if (!(Migration is ProjectMigration))
+                return base.Migrate();
+
             // This is a lazy query. Each enumeration creates fresh navigators, and reading
             // d.XmlDocument loads any document that has not been loaded yet.
             IEnumerable<XPathNavigator> documentNavigators = Migration.Documents.Select(d => d.XmlDocument.CreateNavigator());
@@ -87,8 +92,7 @@ namespace MigrationLib.MigrationStep55to56
             // Delete all Arguments work units.
             List<string> argumentsWUsToDelete = new List<string>();
 
-            // The result of the as-cast is used without a null check, so this step requires the
-            // migration to be a ProjectMigration.
+            // The check at the start of the step makes this cast succeed.
             ProjectMigration projectMigration = Migration as ProjectMigration;
             // Paths are collected first and deleted in a second loop, so the loop over
             // Migration.Documents finishes before any deletion.
@@ -316,7 +320,8 @@ namespace MigrationLib.MigrationStep55to56
                     MigrateArgumentsWorkUnitToStatesFolder(argumentsStandaloneWUNode, organizeIntoFolder, stateWUWriter, stateWUChildrenList, argumentsNestedWUs);
                 }
 
-                stateWUWriter.WriteEndElement();
+                stateWUWriter.WriteEndElement();  // ChildrenList
+                stateWUWriter.WriteEndElement();  // Folder
 
                 if (isChildrenListCreated)
                 {

@@ -44,7 +44,7 @@ namespace MigrationLib.Tests
             {
                 p.Add(ActorMixer, "<AudioObjects><ActorMixer Name='A' ID='{00000000-0000-0000-0000-0000000000A1}'><ChildrenList>" +
                     "<MotionGenerator Name='M' ID='{00000000-0000-0000-0000-0000000000A2}' ShortID='7'><PropertyList><Property Name='Duration' Type='Real64' Value='2'/></PropertyList>" +
-                    "<CurveList><Curve Name='C'/></CurveList></MotionGenerator></ChildrenList></ActorMixer></AudioObjects>");
+                    "<CurveList><Curve Name='C'/></CurveList></MotionGenerator><MotionGenerator Name='N' ID='{00000000-0000-0000-0000-0000000000A3}'/></ChildrenList></ActorMixer></AudioObjects>");
 
                 Assert.True(p.Migrate());
 
@@ -52,6 +52,7 @@ namespace MigrationLib.Tests
                 Assert.Equal(1, p.Count(ActorMixer, "//ActorMixer/ChildrenList/MotionSource[@Name='M' and @ID='{00000000-0000-0000-0000-0000000000A2}' and @ShortID='7']"));
                 Assert.Equal("2", p.Value(ActorMixer, "//MotionSource/PropertyList/Property[@Name='Duration']/@Value"));
                 Assert.Equal(1, p.Count(ActorMixer, "//MotionSource/PluginData/CurveList[@Version='1']/Curve[@Name='C']"));
+                Assert.Equal(1, p.Count(ActorMixer, "//MotionSource[@Name='N']/PluginData[not(*)]"));
             }
         }
 
@@ -94,16 +95,17 @@ namespace MigrationLib.Tests
         public void Step30To31SetsInitialValueOfGameParametersToTheMidpoint()
         {
             using (TestProject p = new TestProject(30))
+            using (new CultureScope("de-DE"))
             {
                 const string gameParameters = "Game Parameters/Default Work Unit.wwu";
                 p.Add(gameParameters, "<GameParameters><GameParameter Name='G1' ID='{00000000-0000-0000-0000-0000000000C1}'><PropertyList>" +
-                    "<Property Name='Min' Type='Real64'><ValueList><Value>-10</Value></ValueList></Property>" +
-                    "<Property Name='Max' Type='Real64'><ValueList><Value>30</Value></ValueList></Property></PropertyList></GameParameter>" +
+                    "<Property Name='Min' Type='Real64'><ValueList><Value>-10.5</Value></ValueList></Property>" +
+                    "<Property Name='Max' Type='Real64'><ValueList><Value>31.5</Value></ValueList></Property></PropertyList></GameParameter>" +
                     "<GameParameter Name='G2' ID='{00000000-0000-0000-0000-0000000000C2}'/></GameParameters>");
 
                 Assert.True(p.Migrate());
 
-                Assert.Equal("10", p.Value(gameParameters, "//GameParameter[@Name='G1']/PropertyList/Property[@Name='InitialValue']/ValueList/Value[@Platform='NotApplicable']"));
+                Assert.Equal("10.5", p.Value(gameParameters, "//GameParameter[@Name='G1']/PropertyList/Property[@Name='InitialValue']/ValueList/Value[@Platform='NotApplicable']"));
                 Assert.Equal("50", p.Value(gameParameters, "//GameParameter[@Name='G2']/PropertyList/Property[@Name='InitialValue']/ValueList/Value[@Platform='NotApplicable']"));
             }
         }
@@ -309,19 +311,20 @@ namespace MigrationLib.Tests
         public void Step43To44MakesRelativeStatePropertiesADelta()
         {
             using (TestProject p = new TestProject(43))
+            using (new CultureScope("de-DE"))
             {
                 p.Add(ActorMixer, "<AudioObjects><Sound Name='S' ID='{00000000-0000-0000-0000-000000000151}'>" +
-                    "<PropertyList><Property Name='Volume' Type='Real64'><ValueList><Value Platform='Linked'>-2</Value></ValueList></Property></PropertyList>" +
+                    "<PropertyList><Property Name='Volume' Type='Real64'><ValueList><Value Platform='Linked'>-2.5</Value></ValueList></Property></PropertyList>" +
                     "<StateInfo><StateGroupList><StateGroupInfo><StateGroupRef Name='G' ID='{00000000-0000-0000-0000-000000000152}'/></StateGroupInfo></StateGroupList>" +
                     "<CustomStateList><CustomState><StateRef Name='On' ID='{00000000-0000-0000-0000-000000000153}'/><State Name='Custom State' ID='{00000000-0000-0000-0000-000000000154}'><PropertyList>" +
-                    "<Property Name='Volume' Type='Real64'><ValueList><Value Platform='Linked'>6</Value></ValueList></Property>" +
+                    "<Property Name='Volume' Type='Real64'><ValueList><Value Platform='Linked'>6.25</Value></ValueList></Property>" +
                     "<Property Name='VolumeMeaning' Type='int16'><ValueList><Value Platform='Linked'>1</Value></ValueList></Property></PropertyList></State></CustomState></CustomStateList></StateInfo></Sound></AudioObjects>");
 
                 Assert.True(p.Migrate());
 
                 const string properties = "//CustomState/State/PropertyList/Property";
                 Assert.Equal(1, p.Count(ActorMixer, properties));
-                Assert.Equal("8", p.Value(ActorMixer, properties + "[@Name='Volume']/ValueList/Value[@Platform='NotApplicable']"));
+                Assert.Equal("8.75", p.Value(ActorMixer, properties + "[@Name='Volume']/ValueList/Value[@Platform='NotApplicable']"));
             }
         }
 
@@ -463,15 +466,15 @@ namespace MigrationLib.Tests
         [Fact]
         public void Step52To53RenamesNgpAndItsDefaultVitaPaths()
         {
-            const string path = "<Property Name='{0}' Type='string'><ValueList><Value Platform='Vita'>{1}</Value></ValueList></Property>";
+            const string path = "<Property Name='{0}' Type='string'><ValueList><Value Platform='NGP'>{1}</Value></ValueList></Property>";
             using (TestProject p = new TestProject(52, "<PropertyList>" + string.Format(path, "SoundBankPaths", @"GeneratedSoundBanks\NGP\") + string.Format(path, "ExternalSourcesOutputPath", @"Custom\NGP\") +
                 "<Property Name='Volume' Type='Real64'><ValueList><Value Platform='NGP'>1</Value></ValueList></Property></PropertyList><ExcludedPlatformList><Platform>NGP</Platform></ExcludedPlatformList>"))
             {
                 Assert.True(p.Migrate());
 
-                Assert.Equal(@"GeneratedSoundBanks\Vita\", p.Value("P.wproj", "//Property[@Name='SoundBankPaths']/ValueList/Value[@Platform='Vita']"));
-                Assert.Equal(@"Custom\NGP\", p.Value("P.wproj", "//Property[@Name='ExternalSourcesOutputPath']/ValueList/Value[@Platform='Vita']"));
-                Assert.Equal("1", p.Value("P.wproj", "//Value[@Platform='VitaSW']"));
+                Assert.Equal(@"GeneratedSoundBanks\Vita\", p.Value("P.wproj", "//Property[@Name='SoundBankPaths']/ValueList/Value[@Platform='VitaSW']"));
+                Assert.Equal(@"Custom\NGP\", p.Value("P.wproj", "//Property[@Name='ExternalSourcesOutputPath']/ValueList/Value[@Platform='VitaSW']"));
+                Assert.Equal("1", p.Value("P.wproj", "//Property[@Name='Volume']/ValueList/Value[@Platform='VitaSW']"));
                 Assert.Equal("VitaSW", p.Value("P.wproj", "//ExcludedPlatformList/Platform"));
             }
         }
@@ -494,7 +497,7 @@ namespace MigrationLib.Tests
                     "</Bus></ChildrenList></WorkUnit></Busses>");
                 p.Add(Events, "<Events><WorkUnit Name='Default Work Unit' ID='{00000000-0000-0000-0000-0000000001F0}'><ChildrenList><Event Name='E' ID='{00000000-0000-0000-0000-0000000001FF}'><ChildrenList>" +
                     string.Format(action, "Set Volume", 1, "SetVolume", "", string.Format(target, "A", master)) + string.Format(action, "Reset Volume", 2, "ResetVolume", "", string.Format(target, "B", env)) +
-                    string.Format(action, "Reset Volume All", 3, "ResetVolumeAll", "", "") + string.Format(action, "Reset Volume All Except", 4, "ResetVolumeAllExcept", " Global='false'", "") +
+                    string.Format(action, "Reset Volume All", 3, "ResetVolumeAll", " ShortID='3'", "") + string.Format(action, "Reset Volume All Except", 4, "ResetVolumeAllExcept", " Global='false'", "") +
                     "</ChildrenList></Event></ChildrenList></WorkUnit></Events>");
 
                 Assert.True(p.Migrate());
@@ -504,6 +507,9 @@ namespace MigrationLib.Tests
                 Assert.Equal(new[] { "Set Bus Volume:ChangeBusVolume", "Reset Volume:ResetVolume", "Reset Volume All:ResetVolumeAll", "Reset Bus Volume All:ResetBusVolumeAll", "Reset Volume All Except:ResetVolumeAllExcept" },
                     new[] { 1, 2, 3, 4, 5 }.Select(i => p.Value(Events, "//Action[" + i + "]/@Name") + ":" + p.Value(Events, "//Action[" + i + "]/@Type")));
                 Assert.Equal(5, p.Count(Events, "//Action"));
+                Assert.Equal(5, new[] { 1, 2, 3, 4, 5 }.Select(i => p.Value(Events, "//Action[" + i + "]/@ID")).Distinct().Count());
+                string copyId = p.Value(Events, "//Action[4]/@ID");
+                Assert.Equal(ShortIDGenerator.Compute(new Guid(copyId)).ToString(), p.Value(Events, "//Action[4]/@ShortID"));
             }
         }
 

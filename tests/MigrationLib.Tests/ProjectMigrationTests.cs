@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -68,7 +69,7 @@ namespace MigrationLib.Tests
                 Assert.Equal("Invalid document type for project file", p.Error);
                 Assert.Null(p.DeletedFiles);
                 Assert.Equal(before, File.ReadAllText(p.ProjectFile));
-                Assert.Throws<FileNotFoundException>(() => new ProjectMigration(p.FullPath("Missing.wproj"), new System.Collections.Generic.List<string>()));
+                Assert.Throws<FileNotFoundException>(() => new ProjectMigration(p.FullPath("Missing.wproj"), new List<string>()));
             }
         }
 
@@ -77,14 +78,54 @@ namespace MigrationLib.Tests
         {
             using (TestProject p = new TestProject(24))
             {
-                string workUnit = p.Add("Actor-Mixer Hierarchy/Default Work Unit.wwu", "<AudioObjects><MotionGenerator Name='M' ID='{00000000-0000-0000-0000-0000000000A1}'/></AudioObjects>", 25);
+                string workUnit = p.Add("Actor-Mixer Hierarchy/Default Work Unit.wwu", "<AudioObjects>", 25);
 
                 Assert.False(p.Migrate());
 
-                Assert.Equal(new NullReferenceException().Message, p.Error);
+                Assert.Contains("AudioObjects", p.Error);
                 Assert.Equal(new[] { "25" }, p.Logged(MessageID.Message_Migration_StepCompleted).Select(t => t[0]));
                 Assert.False(p.Saved);
                 Assert.Contains("SchemaVersion='25'", File.ReadAllText(workUnit));
+            }
+        }
+
+        /// <summary>
+        /// A caller's own kind of migration: it has no project file to read or to place work units by.
+        /// </summary>
+        class WorkUnitMigration : Migration
+        {
+            public WorkUnitMigration(string in_initiatingFile, List<string> in_filesToMigrate) : base(in_initiatingFile, in_filesToMigrate) { }
+        }
+
+        [Fact]
+        public void MigrationThatIsNotAProjectMigrationSkipsWhatNeedsTheProject()
+        {
+            using (TestProject p = new TestProject(20))
+            {
+                List<string> workUnits = new List<string> { p.Add("Game Parameters/Default Work Unit.wwu", "<GameParameters/>"), p.Add("Master-Mixer Hierarchy/Default Work Unit.wwu", "<Busses/>") };
+
+                using (WorkUnitMigration migration = new WorkUnitMigration(p.ProjectFile, workUnits))
+                {
+                    Assert.True(migration.Migrate(20, out List<string> deleted, out string error), error);
+                    Assert.Empty(migration.FilesToMigrate);
+                    Assert.Equal(workUnits, migration.ModifiedFiles.OrderBy(f => f, StringComparer.Ordinal));
+                }
+            }
+        }
+
+        [Fact]
+        public void DocumentChangedAgainAfterASaveIsSavedAgain()
+        {
+            using (TestProject p = new TestProject(56))
+            {
+                // No public path changes a document once it is saved, so the document is used directly.
+                WwiseDocument document = new WwiseDocument(p.ProjectFile);
+                document.XmlDocument.DocumentElement.SetAttribute("Name", "First");
+                document.Save();
+                document.XmlDocument.DocumentElement.SetAttribute("Name", "Second");
+                document.Save();
+
+                Assert.Equal("Second", p.Value("P.wproj", "/WwiseDocument/@Name"));
             }
         }
 

@@ -4,6 +4,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.XPath;
@@ -119,5 +120,23 @@ namespace MigrationLib.Tests
         int m_version;
         string m_directory;
         Dictionary<string, int> m_versions = new Dictionary<string, int>();
+    }
+
+    /// <summary>
+    /// Runs the test in the given culture until disposed.
+    /// </summary>
+    class CultureScope : IDisposable
+    {
+        internal CultureScope(string in_name)
+        {
+            CultureInfo.CurrentCulture = new CultureInfo(in_name);
+        }
+
+        public void Dispose()
+        {
+            CultureInfo.CurrentCulture = m_culture;
+        }
+
+        CultureInfo m_culture = CultureInfo.CurrentCulture;
     }
 }
