@@ -2,8 +2,8 @@
  * Represents one XML document file. The DOM is loaded on the first access to XmlDocument, or built
  * by Create, then checked against the schema file for its SchemaVersion. The first node insert,
  * change or removal marks the document modified and dirty, and the handlers are then removed. Save
- * writes only dirty documents, tab-indented, clears the dirty flag and listens for changes again. Type and SchemaVersion can
- * be read straight from the file's root element without building a DOM.
+ * writes only dirty documents, tab-indented, clears the dirty flag and listens for changes again.
+ * Type and SchemaVersion can be read straight from the file's root element without building a DOM.
  */
 using System;
 using System.Collections.Generic;
@@ -302,9 +302,9 @@ namespace MigrationLib
         }
 
         /// <summary>
-        /// Runs once per load and once after each save. It sets both flags and unsubscribes all three
-        /// events, so later edits cost nothing until the next save. Removal works with new delegate instances because delegates compare equal
-        /// on target and method.
+        /// Runs once per load and once after each save. It sets both flags and unsubscribes all
+        /// three events, so later edits cost nothing until the next save. Removal works with new
+        /// delegate instances because delegates compare equal on target and method.
         /// </summary>
         private void NodeChanged(object in_source, XmlNodeChangedEventArgs in_args)
         {

@@ -41,7 +41,8 @@ namespace MigrationLib.MigrationStep55to56
         {
             // The Arguments work units are told by their project folder, so any other Migration
             // type only raises the version.
-            if (!(Migration is ProjectMigration))
+            ProjectMigration projectMigration = Migration as ProjectMigration;
+            if (projectMigration == null)
                 return base.Migrate();
 
             // This is a lazy query. Each enumeration creates fresh navigators, and reading
@@ -92,8 +93,6 @@ namespace MigrationLib.MigrationStep55to56
             // Delete all Arguments work units.
             List<string> argumentsWUsToDelete = new List<string>();
 
-            // The check at the start of the step makes this cast succeed.
-            ProjectMigration projectMigration = Migration as ProjectMigration;
             // Paths are collected first and deleted in a second loop, so the loop over
             // Migration.Documents finishes before any deletion.
             foreach (WwiseDocument doc in Migration.Documents)
