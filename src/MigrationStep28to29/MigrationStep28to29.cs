@@ -32,10 +32,10 @@ namespace MigrationLib.MigrationStep28to29
 			WwiseDocument projectDoc = projectMigration.GetDocument( projectMigration.ProjectFileFullPath );
 
 			// Remove legacy output buses.
-			XPathNavigator legacyOutoutBusNav = projectDoc.XmlDocument.CreateNavigator().SelectSingleNode( XPathExpressionsCache.Get["/WwiseDocument/ProjectInfo/Project/DefaultOutputBus"] );
-			if ( null != legacyOutoutBusNav )
+			XPathNavigator legacyOutputBusNav = projectDoc.XmlDocument.CreateNavigator().SelectSingleNode( XPathExpressionsCache.Get["/WwiseDocument/ProjectInfo/Project/DefaultOutputBus"] );
+			if ( null != legacyOutputBusNav )
 			{
-				legacyOutoutBusNav.DeleteSelf();
+				legacyOutputBusNav.DeleteSelf();
 			}
 
 			// Remove legacy motion buses.

@@ -50,14 +50,14 @@ namespace MigrationLib.MigrationStep39to40
             // iterating would invalidate the iterator.
             if ( in_itNodes.Count > 0 )
             {
-                XPathNavigator[] parentReverbs = new XPathNavigator[in_itNodes.Count];
+                XPathNavigator[] nodesToDelete = new XPathNavigator[in_itNodes.Count];
                 int i = 0;
-                foreach ( XPathNavigator parentReverb in in_itNodes )
+                foreach ( XPathNavigator nodeToDelete in in_itNodes )
                 {
-                    parentReverbs[i++] = parentReverb;
+                    nodesToDelete[i++] = nodeToDelete;
                 }
 
-                foreach ( XPathNavigator nav in parentReverbs )
+                foreach ( XPathNavigator nav in nodesToDelete )
                 {
                     // The parent is taken before the delete. If the node was its parent's only
                     // child, the parent is removed too. This removal goes up one level only.

@@ -169,13 +169,12 @@ namespace MigrationLib.MigrationStep41to42
 
                                 const string query =
 @"StateUsage[@UsageOfReferenceState=""Disable"" or @UsageOfReferenceState=""UseCustom""]/StateRef[@ID=""{0}""]";
-                                var s = string.Format(query, normalizedId);
                                 // Existing Disable or UseCustom entries for this state are kept as
                                 // they are, so a state only gets a new custom entry if it has
                                 // none.
-                                var tmpRef = node.SelectSingleNode(XPathExpressionsCache.Get[s]);
+                                var existingStateRef = node.SelectSingleNode(XPathExpressionsCache.Get[string.Format(query, normalizedId)]);
 
-                                if (tmpRef == null)
+                                if (existingStateRef == null)
                                 {
                                     using (var writer = node.AppendChild())
                                     {
@@ -301,21 +300,21 @@ namespace MigrationLib.MigrationStep41to42
 
                 // The Value text is moved onto the new StateGroupInfo as the MusicSyncType
                 // attribute, and the old Property is queued for removal.
-                var allEventsWithOverride = document.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//Property[@Name=\"StateSynchronizationType\"]/ValueList/Value"]);
-                foreach (XPathNavigator overrideMe in allEventsWithOverride)
+                var allSyncTypeValues = document.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//Property[@Name=\"StateSynchronizationType\"]/ValueList/Value"]);
+                foreach (XPathNavigator syncTypeValue in allSyncTypeValues)
                 {
-                    var meaning = overrideMe.Value;
-                    overrideMe.MoveToParent();
-                    overrideMe.MoveToParent();
-                    contentToRemove.Add(overrideMe.Clone());
+                    var syncType = syncTypeValue.Value;
+                    syncTypeValue.MoveToParent();
+                    syncTypeValue.MoveToParent();
+                    contentToRemove.Add(syncTypeValue.Clone());
 
                     // Climbs from Property through PropertyList to the owning object to reach its
                     // StateInfo.
-                    overrideMe.MoveToParent();
-                    overrideMe.MoveToParent();
-                    if (overrideMe.MoveToChild("StateInfo", "") && overrideMe.MoveToChild("StateGroupList", "") && overrideMe.MoveToChild("StateGroupInfo", ""))
+                    syncTypeValue.MoveToParent();
+                    syncTypeValue.MoveToParent();
+                    if (syncTypeValue.MoveToChild("StateInfo", "") && syncTypeValue.MoveToChild("StateGroupList", "") && syncTypeValue.MoveToChild("StateGroupInfo", ""))
                     {
-                        overrideMe.CreateAttribute("", "MusicSyncType", "", meaning);
+                        syncTypeValue.CreateAttribute("", "MusicSyncType", "", syncType);
                     }
                 }
 

@@ -35,11 +35,11 @@ namespace MigrationLib.MigrationStep46to47
 					{
 						// Both modes are set to Manual on every SequencingInfo. CreateAttribute
 						// fails if the attribute already exists.
-						var segmentTrimOffsets = currentDoc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//SequencingInfo"]);
-						foreach (XPathNavigator trimOffset in segmentTrimOffsets)
+						var sequencingInfos = currentDoc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//SequencingInfo"]);
+						foreach (XPathNavigator sequencingInfo in sequencingInfos)
 						{
-                            trimOffset.CreateAttribute("", "FadeInMode", "", "Manual");
-                            trimOffset.CreateAttribute("", "FadeOutMode", "", "Manual");
+                            sequencingInfo.CreateAttribute("", "FadeInMode", "", "Manual");
+                            sequencingInfo.CreateAttribute("", "FadeOutMode", "", "Manual");
 						}
 					}
 				}

@@ -33,24 +33,24 @@ namespace MigrationLib.MigrationStep50to51
 
                     // The children are copied to a list first, because appending a node moves it
                     // and would change the live ChildNodes while it is being iterated.
-                    var waqlBlackList = rootNode.ChildNodes.OfType<XmlNode>().ToList();
+                    var oldChildren = rootNode.ChildNodes.OfType<XmlNode>().ToList();
 
-                    var projectNode = currentDoc.XmlDocument.CreateElement("WorkUnit");
+                    var workUnitNode = currentDoc.XmlDocument.CreateElement("WorkUnit");
                     // The wrapper's Name comes from the file name, and its ID is the document
                     // root's ID.
-                    projectNode.SetAttribute("Name", Path.GetFileNameWithoutExtension(currentDoc.FileFullPath));
-                    projectNode.SetAttribute("ID", currentDoc.XmlDocument.DocumentElement.GetAttribute("ID"));
+                    workUnitNode.SetAttribute("Name", Path.GetFileNameWithoutExtension(currentDoc.FileFullPath));
+                    workUnitNode.SetAttribute("ID", currentDoc.XmlDocument.DocumentElement.GetAttribute("ID"));
 
                     XmlElement childrenList = currentDoc.XmlDocument.CreateElement("ChildrenList");
-                    projectNode.AppendChild(childrenList);
-                    foreach (var oldNode in waqlBlackList)
+                    workUnitNode.AppendChild(childrenList);
+                    foreach (var oldNode in oldChildren)
                     {
                         childrenList.AppendChild(oldNode);
                     }
 
                     // The new WorkUnit becomes the container's only child, holding all of its
                     // former contents in ChildrenList.
-                    rootNode.AppendChild(projectNode);
+                    rootNode.AppendChild(workUnitNode);
                 }
             }
 			return base.Migrate();

@@ -49,9 +49,9 @@ namespace MigrationLib.MigrationStep51to52
                 {
                     // Sharesets are looked up in every document of the Effects folder, not only
                     // those still at the source schema version.
-                    IEnumerable<WwiseDocument> effectFX = Migration.Documents.Where(d => projectMigration.GetWorkUnitSubDirFromWwiseDocument(d) == "Effects");
+                    IEnumerable<WwiseDocument> effectDocs = Migration.Documents.Where(d => projectMigration.GetWorkUnitSubDirFromWwiseDocument(d) == "Effects");
 
-                    CreateAuxBusses(navEnvBus, effectFX);
+                    CreateAuxBusses(navEnvBus, effectDocs);
                 }
 
                 foreach (WwiseDocument wwiseDocument in Migration.Documents)
@@ -198,14 +198,14 @@ namespace MigrationLib.MigrationStep51to52
         void MigrateGameDefinedAux(WwiseDocument currentDoc, HashSet<string> envBusses)
         {
             // Find out which work units have route-able BusRoutings
-            XPathNodeIterator effectRefNodes = currentDoc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//BusRouting"]);
-            foreach (XPathNavigator effectRefNode in effectRefNodes)
+            XPathNodeIterator busRoutingNodes = currentDoc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//BusRouting"]);
+            foreach (XPathNavigator busRoutingNode in busRoutingNodes)
             {
-                String ID = effectRefNode.GetAttribute(WwiseDocumentLiterals.ATTRIBUTE_ID, "");
+                String ID = busRoutingNode.GetAttribute(WwiseDocumentLiterals.ATTRIBUTE_ID, "");
                 if (envBusses.Contains(ID))
                 {
                     // Verify that each route-able BusRouting actually overrides its output bus
-                    XPathNavigator objNav = effectRefNode.Clone();
+                    XPathNavigator objNav = busRoutingNode.Clone();
                     // The owner of the BusRouting is its parent, and the properties are added to
                     // that owner.
                     objNav.MoveToParent();

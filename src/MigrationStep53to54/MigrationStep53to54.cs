@@ -84,10 +84,10 @@ namespace MigrationLib.MigrationStep53to54
         /// </summary>
         void MigrateSetAndResetVolumes(WwiseDocument currentDoc, HashSet<string> nonEnvBusses)
         {
-            XPathNodeIterator effectRefNodes = currentDoc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//Action"]);
-            foreach (XPathNavigator effectRefNode in effectRefNodes)
+            XPathNodeIterator actionNodes = currentDoc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//Action"]);
+            foreach (XPathNavigator actionNode in actionNodes)
             {
-                XPathNavigator objNav = effectRefNode.Clone();
+                XPathNavigator objNav = actionNode.Clone();
                 string name = objNav.GetAttribute("Name", "");
 
                 if (name.Equals("Reset Volume") || name.Equals("Set Volume"))
@@ -226,30 +226,30 @@ namespace MigrationLib.MigrationStep53to54
 
         void MigrateDuckingTarget(WwiseDocument currentDoc, HashSet<string> envBusses)
         {
-            XPathNodeIterator effectRefNodes = currentDoc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//Bus/DuckingList/DuckItem"]);
-            foreach (XPathNavigator effectRefNode in effectRefNodes)
+            XPathNodeIterator duckItemNodes = currentDoc.XmlDocument.CreateNavigator().Select(XPathExpressionsCache.Get["//Bus/DuckingList/DuckItem"]);
+            foreach (XPathNavigator duckItemNode in duckItemNodes)
             {
                 // The iterator's navigator is moved into BusRef here; if there is no BusRef the ID
                 // is read from DuckItem, and the parent move then goes one level higher than
                 // intended.
-                effectRefNode.MoveToChild("BusRef", "");
-                string ID = effectRefNode.GetAttribute(WwiseDocumentLiterals.ATTRIBUTE_ID, "");
+                duckItemNode.MoveToChild("BusRef", "");
+                string ID = duckItemNode.GetAttribute(WwiseDocumentLiterals.ATTRIBUTE_ID, "");
                 if (envBusses.Contains(ID))
                 {
-                    effectRefNode.MoveToParent();
-                    if (effectRefNode.MoveToChild("DuckingParam", ""))
+                    duckItemNode.MoveToParent();
+                    if (duckItemNode.MoveToChild("DuckingParam", ""))
                     {
                         // Ducking of an environmental target keeps the voice Volume, in line with
                         // the renaming reversed above; every other bus ducks BusVolume.
-                        effectRefNode.AppendChild("<TargetProp>Volume</TargetProp>");
+                        duckItemNode.AppendChild("<TargetProp>Volume</TargetProp>");
                     }
                 }
                 else
                 {
-                    effectRefNode.MoveToParent();
-                    if (effectRefNode.MoveToChild("DuckingParam", ""))
+                    duckItemNode.MoveToParent();
+                    if (duckItemNode.MoveToChild("DuckingParam", ""))
                     {
-                        effectRefNode.AppendChild("<TargetProp>BusVolume</TargetProp>");
+                        duckItemNode.AppendChild("<TargetProp>BusVolume</TargetProp>");
                     }
                 }
             }
