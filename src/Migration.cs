@@ -127,8 +127,6 @@ namespace MigrationLib
 
             bool bResult = true;
 
-            DateTime timeBegin = DateTime.Now;
-
             // process each migration step one after another
             foreach (MigrationStep step in m_migrationSteps)
             {
@@ -160,8 +158,6 @@ namespace MigrationLib
             // Copied so the caller's list is unaffected by later deletions. It is filled even when
             // a step failed.
             out_filesDeleted = new List<string>(m_filesDeleted);
-
-            TimeSpan span = DateTime.Now - timeBegin;
 
             return bResult;
         }

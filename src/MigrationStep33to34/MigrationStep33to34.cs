@@ -21,8 +21,6 @@ namespace MigrationLib.MigrationStep33to34
 
 		internal override bool Migrate()
 		{
-			ProjectMigration projectMigration = ( this.Migration as ProjectMigration );
-
 			foreach ( WwiseDocument doc in this.Migration.Documents )
 			{
 				if ( doc.SchemaVersionAsNumber != this.SourceSchemaVersion )
@@ -41,9 +39,8 @@ namespace MigrationLib.MigrationStep33to34
 		private static void MigrateUnlinkedProperties( WwiseDocument currentDoc )
 		{
 			XPathNodeIterator it = currentDoc.XmlDocument.CreateNavigator().Select( XPathExpressionsCache.Get["//*[@Platform='Windows']"] );
-			foreach ( XPathNavigator nav in it )
+			foreach ( XPathNavigator currentNav in it )
 			{
-				XPathNavigator currentNav = nav;
 				String migratedXmlNode = currentNav.OuterXml.Replace( "Platform=\"Windows\"", "Platform=\"Mac\"" );
 
 				// The Mac copy is prepended to the parent, so the navigator must move there first.

@@ -21,8 +21,6 @@ namespace MigrationLib.MigrationStep34to35
 
 		internal override bool Migrate()
 		{
-			ProjectMigration projectMigration = ( this.Migration as ProjectMigration );
-
 			foreach ( WwiseDocument doc in this.Migration.Documents )
 			{
 				if ( doc.SchemaVersionAsNumber != this.SourceSchemaVersion )

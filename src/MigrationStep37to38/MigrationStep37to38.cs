@@ -22,8 +22,6 @@ namespace MigrationLib.MigrationStep37to38
 
         internal override bool Migrate()
         {
-            ProjectMigration projectMigration = (this.Migration as ProjectMigration);
-
             foreach (WwiseDocument doc in this.Migration.Documents)
             {
                 if (doc.SchemaVersionAsNumber != this.SourceSchemaVersion)

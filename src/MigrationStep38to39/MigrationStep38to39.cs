@@ -21,7 +21,6 @@ namespace MigrationLib.MigrationStep38to39
 
         internal override bool Migrate()
         {
-            ProjectMigration projectMigration = (this.Migration as ProjectMigration);
             foreach (WwiseDocument doc in this.Migration.Documents)
             {
                 // Only CompanyID 66 is changed, and only for PluginID 103 or 110. Both Effect

@@ -22,7 +22,6 @@ namespace MigrationLib.MigrationStep39to40
 
 		internal override bool Migrate()
         {
-            ProjectMigration projectMigration = (this.Migration as ProjectMigration);
             foreach (WwiseDocument doc in this.Migration.Documents)
             {
                 // Documents whose path contains "Factory Effects" are processed even when they are
