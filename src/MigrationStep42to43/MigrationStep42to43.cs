@@ -38,7 +38,7 @@ namespace MigrationLib.MigrationStep42to43
                 WwiseDocumentHelpers.AddProperty(navPropertyList, "IsPlatformDisplayed", "bool", "False", "AK_NP2");
             }
 
-            // Then the SoundBanks hierarchy
+            // Then the Actor-Mixer Hierarchy and Presets work units
             List<WwiseDocument> documents = this.Migration.Documents;
             foreach (var currentDoc in documents)
             {
