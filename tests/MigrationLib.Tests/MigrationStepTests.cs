@@ -189,7 +189,7 @@ namespace MigrationLib.Tests
                 Assert.Equal("True", p.Value(ActorMixer, "//AudioFileSource/PropertyList/Property[@Name='OverrideConversion']/ValueList/Value[@Platform='Linked']"));
                 const string conversion = "//AudioFileSource/ConversionInfo/CustomConversion[@Platform='Linked']/Conversion";
                 Assert.Equal(1, p.Count(ActorMixer, conversion + "/ConversionPluginInfoList/ConversionPluginInfo/ConversionPlugin[@ID='{00000000-0000-0000-0000-000000000103}']"));
-                Assert.Equal(new[] { "Channels" }, new[] { p.Value(ActorMixer, conversion + "/PropertyList/Property/@Name") });
+                Assert.Equal("Channels", p.Value(ActorMixer, conversion + "/PropertyList/Property/@Name"));
                 Assert.Equal(1, p.Count(ActorMixer, conversion + "/PropertyList/Property"));
                 Assert.Equal(0, p.Count(ActorMixer, "//FixLoopPoints | //AudioFileSource/ConversionPluginInfoList"));
                 Assert.Equal(0, p.Count("P.user.wsettings", "//ConversionSettings"));
@@ -229,9 +229,9 @@ namespace MigrationLib.Tests
 
                 Assert.True(p.Migrate());
 
-                Assert.Equal(new[] { "Mixed" }, new[] { p.Value(Effects, "//Folder/@Name") });
+                Assert.Equal("Mixed", p.Value(Effects, "//Folder/@Name"));
                 Assert.Equal(1, p.Count(Effects, "//Folder"));
-                Assert.Equal(new[] { "D2" }, new[] { p.Value(Effects, "//Effect/@Name") });
+                Assert.Equal("D2", p.Value(Effects, "//Effect/@Name"));
                 Assert.Equal(1, p.Count(Effects, "//Effect"));
                 Assert.Equal(0, p.Count(factory, "//Effect[@Name='R3']"));
                 Assert.Equal(1, p.Count(factory, "//Effect[@Name='D3']"));
@@ -279,7 +279,7 @@ namespace MigrationLib.Tests
                 Assert.Equal("2", p.Value(ActorMixer, stateInfo + "/StateGroupList/StateGroupInfo[StateGroupRef/@ID='" + groupId + "']/@MusicSyncType"));
                 Assert.Equal(1, p.Count(ActorMixer, stateInfo + "/CustomStateList/CustomState"));
                 const string custom = stateInfo + "/CustomStateList/CustomState[StateRef/@ID='" + onId + "']/State[@Name='Custom State']/PropertyList/Property";
-                Assert.Equal(new[] { "Volume" }, new[] { p.Value(ActorMixer, custom + "/@Name") });
+                Assert.Equal("Volume", p.Value(ActorMixer, custom + "/@Name"));
                 Assert.Equal(1, p.Count(ActorMixer, custom));
                 Assert.Equal(0, p.Count(ActorMixer, "//StateUsage | //StateUsageList | //StateInfo/StateGroupRef | //Property[@Name='StateSynchronizationType']"));
                 Assert.Equal(0, p.Count(States, "//State/PropertyList"));
@@ -299,7 +299,7 @@ namespace MigrationLib.Tests
                 Assert.True(p.Migrate());
 
                 Assert.Equal(0, p.Count(ActorMixer, "//Sound[@Name='A']/PropertyList/Property"));
-                Assert.Equal(new[] { "PS3" }, new[] { p.Value(ActorMixer, "//Sound[@Name='B']//Value/@Platform") });
+                Assert.Equal("PS3", p.Value(ActorMixer, "//Sound[@Name='B']//Value/@Platform"));
                 Assert.Equal(1, p.Count(ActorMixer, "//Sound[@Name='B']//Value"));
                 // AK_NP2 is renamed 3DS by a later step.
                 Assert.Equal("False", p.Value("P.wproj", "//Project/PropertyList/Property[@Name='IsPlatformDisplayed']/ValueList/Value[@Platform='3DS']"));
@@ -389,7 +389,7 @@ namespace MigrationLib.Tests
 
                 Assert.True(p.Migrate());
 
-                Assert.Equal(new[] { "Play" }, new[] { p.Value(Events, "//Action/@Type") });
+                Assert.Equal("Play", p.Value(Events, "//Action/@Type"));
                 Assert.Equal(1, p.Count(Events, "//Action"));
                 Assert.Equal(0, p.Count(ActorMixer, "//LFEUsage"));
             }
